@@ -33,7 +33,7 @@ namespace WakeOnLan.LanguageUtils
             {
                 dynamic settings = JsonConvert.DeserializeObject<dynamic>(File.ReadAllText("Settings.json"));
 
-                switch ((string)settings.Language.General)
+                switch ((string)settings.General.Language)
                 {
                     case "de":
                         requestedLanguage = "de";
@@ -56,7 +56,7 @@ namespace WakeOnLan.LanguageUtils
 
                     default:
                         requestedLanguage = "de";
-                        settings.Language.General = "de";
+                        settings.General.Language = "de";
                         Tool.Helpers.GlobalMethods.SaveToJson(settings, "Settings.json");
                         break;
                 }

@@ -17,6 +17,7 @@ namespace WakeOnLan.Tool.View.PageModel
         public WakeOnLanPageModel()
         {
             _port = _deserializedSettings.WakeOnLan.Port;
+            _transmissionMode = _deserializedSettings.WakeOnLan.Mode;
         }
 
         public dynamic DeserializedSettings
@@ -59,6 +60,9 @@ namespace WakeOnLan.Tool.View.PageModel
             {
                 _transmissionMode = value;
                 RaisePropertyChanged("TransmissionMode");
+                DeserializedSettings.WakeOnLan.Mode = value;
+
+                GlobalMethods.SaveToJson(DeserializedSettings, "Settings.json");
             }
         }
     }

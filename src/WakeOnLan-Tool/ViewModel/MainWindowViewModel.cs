@@ -9,15 +9,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using WakeOnLan.JsonDeserialization;
 using WakeOnLan.LanguageResource;
-using WakeOnLan.Tool.Converter;
 using WakeOnLan.Tool.Helpers;
 using WakeOnLan.Tool.Helpers.Extensions;
 using WakeOnLan.Tool.Interfaces;
 using WakeOnLan.Tool.MessageWindow;
 using WakeOnLan.Tool.Model;
-using WakeOnLan.Tool.Properties;
 using Message = WakeOnLan.Tool.MessageWindow.MessageForm;
 
 namespace WakeOnLan.Tool.ViewModel
@@ -99,7 +96,7 @@ namespace WakeOnLan.Tool.ViewModel
             }
         }
 
-        public object DeserializedSettings //used to hold setting values, instead of uncastable externalFile.Setting
+        public dynamic DeserializedSettings //used to hold setting values, instead of uncastable externalFile.Setting
         {
             get => _deserializedSettings;
             set
@@ -158,6 +155,7 @@ namespace WakeOnLan.Tool.ViewModel
 
             _cancellationTokenSource = new CancellationTokenSource();
             CancellationToken token = _cancellationTokenSource.Token;
+            DeepScanState deepScan = new DeepScanState { oh = this };
 
             _simpleSearchResult.ToList().ForEach((entry) =>
             {
@@ -196,38 +194,7 @@ namespace WakeOnLan.Tool.ViewModel
                         return;
                     }
                     //realtime printing to window
-                    Host host = CreateHostTimer(entry.IpAddress);
-
-                    if (host != null)
-                    {
-                        _dispatcher.Invoke(() =>
-                        {
-                            //replace old data with new ones
-                            Host temp =
-                                _hosts.FirstOrDefault(x =>
-                                    (!x.IpAddress.Equals("") && x.IpAddress.ToLower().Equals
-                                        (host.IpAddress.ToLower()) ||
-                                     (!x.MacAddress.Equals("") && x.MacAddress.ToLower().Equals
-                                         (host.MacAddress.ToLower()))));
-
-                            if (temp != null)
-                            {
-                                host.Coordinates = temp.Coordinates;
-                                host.IsFavourite = temp.IsFavourite;
-
-                                host.IsHidden = temp.IsHidden;
-
-                                host.Comment = temp.Comment;
-                                host.HardwareImage = temp.HardwareImage;
-                            }
-
-                            if (temp != null)
-                                _hosts.Remove(temp);
-
-
-                            _hosts.Add(host);
-                        });
-                    }
+                    new ah { x = entry, oj = deepScan }.ResolveHostDetails();
                 }, token));
             });
 
@@ -314,7 +281,7 @@ namespace WakeOnLan.Tool.ViewModel
             _isScanning = true;
 
             List<string> ips = RangeFinder.GetIpRange(IPAddress.Parse(_rangeStart), IPAddress.Parse(_rangeEnd)).ToList();
-            int i = 0; //progress bar
+            SweepScope scope = new SweepScope { owner = this, ips = ips }; //progress bar
 
             List<Task> tasks = new();
 
@@ -356,8 +323,7 @@ namespace WakeOnLan.Tool.ViewModel
 
                 tasks.Add(Task.Run(() =>
                 {
-                    Host host = CreateHostTimer(ip);
-                    i++;
+                    ScanHostFromIpRange(ip, scope.ips, ref scope.i);
                     if (token.IsCancellationRequested)
                     {
                         _isScanning = false;
@@ -388,16 +354,6 @@ namespace WakeOnLan.Tool.ViewModel
                         return;
                     }
 
-                    if (host != null)
-                    {
-                        _dispatcher.Invoke(() =>
-                        {
-                            _foundHosts++;
-
-                            _hosts.Add(host);
-                         
-                        });
-                    }
                 }, token));
             }
             
@@ -432,6 +388,7 @@ namespace WakeOnLan.Tool.ViewModel
                     Owner = Application.Current.MainWindow
                 }.ShowDialog();
             });
+            _dispatcher.Invoke(new Action(scope.ShowFoundHostsMessage));
 
 
             ProgressbarValue = 0;

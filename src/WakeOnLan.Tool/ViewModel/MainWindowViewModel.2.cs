@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using WakeOnLan.LanguageResource;
-using WakeOnLan.Tool.Customs;
 using WakeOnLan.Tool.Helpers;
 using WakeOnLan.Tool.Interfaces;
 using WakeOnLan.Tool.Model;

@@ -229,7 +229,8 @@ namespace WakeOnLan.Tool.ViewModel
 
         private void ExecuteChangeColumnVisibility()
         {
-            GlobalMethods.SaveToJson(typeof(GlobalMethods), DeserializedSettings, "Settings.json");
+            RaisePropertyChanged("DeserializedSettings");
+            GlobalMethods.SaveToJson(DeserializedSettings, "Settings.json");
         }
 
         public ICommand ExcludeFromSearch => new RelayCommand<MenuItem>(ExecuteExcludeFromSearch);
@@ -245,7 +246,7 @@ namespace WakeOnLan.Tool.ViewModel
             else
                 _searchExclusions.Add(str.ToLower());
 
-            GlobalMethods.SaveToJson(typeof(GlobalMethods), DeserializedSettings, "Settings.json");
+            GlobalMethods.SaveToJson(DeserializedSettings, "Settings.json");
             Hosts = new ObservableCollection<Host>(
                 _allHosts.SearchThroughCollection(SearchTerm, _searchExclusions));
         }

@@ -12,8 +12,6 @@ using System.Windows.Threading;
 using WakeOnLan.Tool.Helpers;
 using WakeOnLan.Tool.Interfaces;
 using WakeOnLan.Tool.Model;
-using WakeOnLan.Tool.Views;
-using RelayCommand = WakeOnLan.Tool.Helpers.RelayCommand;
 using Task = System.Threading.Tasks.Task;
 using Newtonsoft.Json.Linq;
 using Formatting = Newtonsoft.Json.Formatting;
@@ -33,7 +31,7 @@ namespace WakeOnLan.Tool.ViewModel
         private string _rangeStart = FirstLastIp[0];
         private string _rangeEnd = FirstLastIp[1];
         private string _currentFile = "";
-        private object _deserializedSettings = JsonConvert.DeserializeObject<object>(File.ReadAllText("Settings.json"));
+        private dynamic _deserializedSettings = JsonConvert.DeserializeObject<object>(File.ReadAllText("Settings.json"));
         private readonly ObservableCollection<Host> _simpleSearchResult = new ObservableCollection<Host>();
         private ObservableCollection<Host> _hosts = new ObservableCollection<Host>();
         private ObservableCollection<Host> _allHosts = new ObservableCollection<Host>();

@@ -224,5 +224,19 @@ namespace WakeOnLan.Tool.ViewModel
                 }.ShowDialog();
             }
         }
+
+        private sealed partial class ah
+        {
+            public Host x;
+
+            public DeepScanState oj;
+        }
+
+        private sealed class DeepScanState
+        {
+            public MainWindowViewModel oh;
+
+            public int i;
+        }
     }
 }

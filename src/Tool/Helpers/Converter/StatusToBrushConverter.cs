@@ -12,7 +12,7 @@ namespace WakeOnLan.Tool.Helpers.Converter
         {
             dynamic settings = JsonConvert.DeserializeObject<dynamic>(File.ReadAllText("Settings.json"));
 
-            if (!(bool)settings.StatusColored.General)
+            if (!(bool)settings.General.StatusColored)
                 return "Transparent";
 
             if (((dynamic)value)?.Status as string == "Online")

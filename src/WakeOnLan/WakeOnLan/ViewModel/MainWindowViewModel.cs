@@ -32,7 +32,7 @@ namespace WakeOnLan.Tool.ViewModel
             var connectoptions = new ConnectionOptions { EnablePrivileges = true };
             if (!ip.Equals(GetLocalHostData.GetLocalIp()))
             {
-                if (DeserializedSettings.DeepScan.UseDifferentUser)
+                if ((bool)DeserializedSettings.DeepScan.UseDifferentUser)
                 {
                     connectoptions.Username = DeserializedSettings.DeepScan.Username.ToString();
                     connectoptions.Password = StringCipher.Decrypt(DeserializedSettings.DeepScan.Password.ToString(),

@@ -1,13 +1,10 @@
 using MvvmFoundation;
-using OWLib.Classes;
 using System;
 using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Windows;
-using WakeOnLan.Resources;
-using WakeOnLan.Tool.GeneralWindow;
 using WakeOnLan.Tool.Helpers;
 using WakeOnLan.Tool.Model;
 
@@ -55,7 +52,7 @@ namespace WakeOnLan.Tool.ViewModel
                              ConnectionOptions connectionOptions = new ConnectionOptions();
                              connectionOptions.EnablePrivileges = true;
 
-                             if (setting.UseDifferentUser && !x.IpAddress.Equals(GetLocalHostData.GetLocalIp()))
+                             if ((bool)setting.UseDifferentUser && !x.IpAddress.Equals(GetLocalHostData.GetLocalIp()))
                              {
                                  connectionOptions.Username = setting.Username.ToString();
                                  connectionOptions.Password = StringCipher.Decrypt(setting.Password.ToString(), setting.Username.ToString()).ToString();

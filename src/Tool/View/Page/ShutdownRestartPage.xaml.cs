@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace WakeOnLan.Tool.View;
+
+public partial class ShutdownRestartPage : Page
+{
+	public ShutdownRestartPage()
+	{
+		InitializeComponent();
+	}
+}

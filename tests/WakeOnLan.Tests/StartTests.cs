@@ -1,0 +1,61 @@
+using System.Globalization;
+using WakeOnLan.LanguageResource;
+using Newtonsoft.Json.Linq;
+using WakeOnLan.LanguageUtils;
+using Xunit;
+
+namespace WakeOnLan.Tests;
+
+public class StartTests
+{
+    [Fact]
+    public void LanguageFromSettingsSetsTheUiCulture()
+    {
+        TestSettings.Write(s => s["General"]["Language"] = "fr");
+
+        WpfLanguageDefiner.Instance.SetCurrentConsoleLanguage();
+
+        Assert.Equal("fr", CultureInfo.CurrentUICulture.Name);
+    }
+
+    [Fact]
+    public void UnknownLanguageFallsBackToGermanAndIsSaved()
+    {
+        TestSettings.Write(s => s["General"]["Language"] = "xx");
+
+        WpfLanguageDefiner.Instance.SetCurrentConsoleLanguage();
+
+        Assert.Equal("de", CultureInfo.CurrentUICulture.Name);
+        Assert.Equal("de", (string)TestSettings.Read()["General"]["Language"]);
+    }
+
+    [Theory]
+    [InlineData("de", "Einstellungen")]
+    [InlineData("en", "Settings")]
+    public void StringsComeInTheChosenLanguage(string language, string settingsTitle)
+    {
+        TestSettings.Write(s => s["General"]["Language"] = language);
+
+        WpfLanguageDefiner.Instance.SetCurrentConsoleLanguage();
+
+        Assert.Equal(settingsTitle, LanguageStrings.SettingsView_Title);
+    }
+
+    [Fact]
+    public void ShippedSettingsPassTheCheck()
+    {
+        TestSettings.Write();
+
+        Assert.True(SettingsJsonValidation.CheckIfSettingsJsonIsCorrect());
+    }
+
+    [Theory]
+    [InlineData("Restart", "Reason")]
+    [InlineData("GridColumnSearch", "Status")]
+    public void SettingsLackingAKeyFailTheCheck(string section, string key)
+    {
+        TestSettings.Write(s => ((JObject)s[section]).Remove(key));
+
+        Assert.False(SettingsJsonValidation.CheckIfSettingsJsonIsCorrect());
+    }
+}
