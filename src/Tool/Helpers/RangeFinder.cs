@@ -11,7 +11,8 @@ public static class RangeFinder
 	/// </summary>
 	public static IEnumerable<string> GetIpRange(IPAddress start, IPAddress end)
 	{
-		for (var ip = ToNumber(start); ip <= ToNumber(end); ip++)
+		var last = ToNumber(end);
+		for (var ip = ToNumber(start); ip <= last; ip++)
 		{
 			yield return ToAddress(ip).ToString();
 			if (ip == uint.MaxValue) yield break;
