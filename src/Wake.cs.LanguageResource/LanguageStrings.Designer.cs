@@ -646,7 +646,7 @@ namespace WakeOnLan.LanguageResource {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you want to add &apos;{0}&apos; to host list?.
+        ///   Looks up a localized string similar to Do you really want to execute &apos;{0}&apos; on the selected host?.
         /// </summary>
         public static string MessageWindow_Message_Want_To_Host {
             get {
@@ -655,7 +655,7 @@ namespace WakeOnLan.LanguageResource {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you want to add {0} scanned hosts to host list?.
+        ///   Looks up a localized string similar to Do you really want to execute &apos;{0}&apos; on the {1} selected hosts?.
         /// </summary>
         public static string MessageWindow_Message_Want_To_Hosts {
             get {

@@ -42,6 +42,21 @@ public class StartTests
     }
 
     [Fact]
+    public void ConfirmationsNameTheActionAndTheCountInEveryLanguage()
+    {
+        foreach (var language in new[] { "en", "de", "fr", "it", "es", "sv" })
+        {
+            var culture = CultureInfo.GetCultureInfo(language);
+            var one = string.Format(LanguageStrings.ResourceManager.GetString("MessageWindow_Message_Want_To_Host", culture), "wake");
+            var many = string.Format(LanguageStrings.ResourceManager.GetString("MessageWindow_Message_Want_To_Hosts", culture), "wake", 7);
+
+            Assert.Contains("'wake'", one);
+            Assert.Contains("'wake'", many);
+            Assert.Contains("7", many);
+        }
+    }
+
+    [Fact]
     public void ShippedSettingsPassTheCheck()
     {
         TestSettings.Write();

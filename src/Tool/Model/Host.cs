@@ -12,8 +12,4 @@ public class Host
 	public string Status { get; set; } = "";
 	public string Comment { get; set; } = "";
 	public int OrderIndex { get; set; }
-	public string Coordinates { get; set; } = "";
-	public bool IsFavourite { get; set; }
-	public bool IsHidden { get; set; }
-	public string HardwareImage { get; set; } = "";
 }

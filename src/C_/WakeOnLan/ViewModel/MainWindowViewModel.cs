@@ -215,7 +215,7 @@ namespace WakeOnLan.Tool.ViewModel
                     ContentBlock =
                     {
                         Text = ((owner._foundHosts == 1)
-                            ? global::WakeOnLan.LanguageResource.LanguageStrings.MessageWindow_Message_New_Host_Found
+                            ? String.Format(global::WakeOnLan.LanguageResource.LanguageStrings.MessageWindow_Message_New_Host_Found, owner._foundHosts)
                             : String.Format(
                                 global::WakeOnLan.LanguageResource.LanguageStrings
                                     .MessageWindow_Message_New_Hosts_Found, owner._foundHosts))
