@@ -255,13 +255,13 @@ namespace WakeOnLan.Tool.ViewModel
 
                 //ping => (shows if host is online); 100ms wait time
                 Ping ping = new();
-                _dispatcher.Invoke(async () =>
-                {
-                    PingReply answer = await ping.SendPingAsync(ip, 100);
+                PingReply answer = ping.Send(ip, 100);
 
-                    if (answer.Status == IPStatus.Success)
+                if (answer.Status == IPStatus.Success)
+                {
+                    Host host = CreateHostTimer(ip);
+                    _dispatcher.Invoke(() =>
                     {
-                        Host host = CreateHostTimer(ip);
                         if (host != null && Hosts.FirstOrDefault(x =>
                                 (!x.IpAddress.Equals("") && x.IpAddress.ToLower().Equals(host.IpAddress.ToLower()) ||
                                  (!x.MacAddress.Equals("") && x.MacAddress.ToLower().Equals(host.MacAddress.ToLower())))) == null)
@@ -270,8 +270,8 @@ namespace WakeOnLan.Tool.ViewModel
                             Hosts.Add(host);
                             _simpleSearchResult.Add(host);
                         }
-                    }
-                });
+                    });
+                }
                 i++;
             }
         }
@@ -293,6 +293,7 @@ namespace WakeOnLan.Tool.ViewModel
                 Thread.Sleep(100); //100ms required so that not all ips get created at once
                 if (token.IsCancellationRequested)
                 {
+                    if (!_isScanning) return; //a scan task has shown the cancellation already
                     _isScanning = false;
                     ProgressbarValue = 100;
 
@@ -324,7 +325,7 @@ namespace WakeOnLan.Tool.ViewModel
                 tasks.Add(Task.Run(() =>
                 {
                     ScanHostFromIpRange(ip, scope.ips, ref scope.i);
-                    if (token.IsCancellationRequested)
+                    if (token.IsCancellationRequested && _isScanning) //only the first task to see it shows the cancellation
                     {
                         _isScanning = false;
                         ProgressbarValue = 100;
@@ -367,6 +368,7 @@ namespace WakeOnLan.Tool.ViewModel
 
             }
 
+            if (!_isScanning) return; //cancelled: shown once above
 
             _isScanning = false;
 

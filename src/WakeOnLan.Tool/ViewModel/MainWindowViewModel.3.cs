@@ -114,7 +114,7 @@ namespace WakeOnLan.Tool.ViewModel
                     {
                         isSameFile = !GlobalMethods
                             .ReadFromJson(CurrentFile)
-                            .Equals(JsonConvert.SerializeObject(Hosts));
+                            .Equals(JsonConvert.SerializeObject(_allHosts));
                     }
                     catch
                     {
@@ -210,7 +210,7 @@ namespace WakeOnLan.Tool.ViewModel
                     bool isSameFile = true;
                     try
                     {
-                        isSameFile = !GlobalMethods.ReadFromJson(_currentFile).Equals(JsonConvert.SerializeObject(Hosts));
+                        isSameFile = !GlobalMethods.ReadFromJson(_currentFile).Equals(JsonConvert.SerializeObject(_allHosts));
                     }
                     catch
                     {
@@ -253,9 +253,11 @@ namespace WakeOnLan.Tool.ViewModel
 
                 if (opf.FileName.Length <= 0) return;
 
+                var openedHosts = JsonConvert.DeserializeObject<ObservableCollection<Host>>(GlobalMethods.ReadFromJson(opf.FileName)) ?? throw new InvalidDataException();
+
                 Hosts.Clear();
 
-                _allHosts = Hosts = JsonConvert.DeserializeObject<ObservableCollection<Host>>(GlobalMethods.ReadFromJson(opf.FileName));
+                _allHosts = Hosts = openedHosts;
 
                 CurrentFile = DeserializedSettings.General.LastFile = opf.FileName;
 
@@ -306,7 +308,7 @@ namespace WakeOnLan.Tool.ViewModel
 
                         var info =
                             new UTF8Encoding(true)
-                                .GetBytes(JsonConvert.SerializeObject(Hosts));
+                                .GetBytes(JsonConvert.SerializeObject(_allHosts));
 
                         fs.Write(info, 0, info.Length);
                     }
@@ -315,7 +317,7 @@ namespace WakeOnLan.Tool.ViewModel
                 }
                 else
                 {
-                    GlobalMethods.SaveToJson(Hosts, CurrentFile);
+                    GlobalMethods.SaveToJson(_allHosts, CurrentFile);
 
                     _toast.ShowNotification(LanguageStrings.Toast_Title_Saved, LanguageStrings.Toast_Message_File_Saved, 3000);
                 }
@@ -380,6 +382,7 @@ namespace WakeOnLan.Tool.ViewModel
                 {
                     case MessageBoxResult.Yes:
                         Hosts.Remove(exists);
+                        _allHosts.Remove(exists);
                         break;
 
                     case MessageBoxResult.No:
@@ -403,7 +406,7 @@ namespace WakeOnLan.Tool.ViewModel
             }
 
             Hosts.Add(tempItem);
-            _allHosts = Hosts;
+            _allHosts = new ObservableCollection<Host>(_allHosts.Union(new[] { tempItem }));
         }
 
         /// <summary>

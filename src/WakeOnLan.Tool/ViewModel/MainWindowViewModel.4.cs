@@ -87,7 +87,7 @@ namespace WakeOnLan.Tool.ViewModel
             //-------------------------------------------------------------------------------------------------
             // 8. Find the Id from the IndexOf and asigning the edited host to it.
             Hosts[Hosts.IndexOf(Hosts.FirstOrDefault(x => x.Id == tempItem.Id))] = tempItem;
-            _allHosts = Hosts;
+            _allHosts = new ObservableCollection<Host>(_allHosts.Select(x => x.Id == tempItem.Id ? tempItem : x));
         }
         #endregion
 
@@ -129,10 +129,10 @@ namespace WakeOnLan.Tool.ViewModel
             foreach (var item in _selectedItems.ToList())
             {
                 Hosts.Remove((Host) item);
+                _allHosts.Remove((Host) item);
                 i++;
             }
 
-            _allHosts = _hosts;
             _toast.ShowNotification(LanguageStrings.MessageWindow_Title_Delete, i == 1
                 ? LanguageStrings.Toast_Message_Host_Deleted
                 : string.Format(LanguageStrings.Toast_Message_Hosts_Deleted, i), 3000);

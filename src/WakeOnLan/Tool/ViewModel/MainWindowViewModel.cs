@@ -79,7 +79,7 @@ namespace WakeOnLan.Tool.ViewModel
         {
             if (CurrentFile.Equals(""))
             {
-                if (Hosts.Count == 0) return true;
+                if (_allHosts.Count == 0) return true;
                 MessageForm messageForm = new MessageForm
                 {
                     DontAskPanel = { Visibility = Visibility.Collapsed },
@@ -98,11 +98,11 @@ namespace WakeOnLan.Tool.ViewModel
                             Title = LanguageStrings.MainView_Common_Button_New
                         };
                         sfd.ShowDialog();
-                        if (sfd.FileName.Length <= 0) return true;
+                        if (sfd.FileName.Length <= 0) return false;
                         using (var fs = File.Create(sfd.FileName))
                         {
                             CurrentFile = DeserializedSettings.General.LastFile = sfd.FileName;
-                            var json = new UTF8Encoding(true).GetBytes(JsonConvert.SerializeObject(Hosts));
+                            var json = new UTF8Encoding(true).GetBytes(JsonConvert.SerializeObject(_allHosts));
                             fs.Write(json, 0, json.Length);
                         }
                         GlobalMethods.SaveToJson(DeserializedSettings, "Settings.json"); //Saves settings after changing location.
@@ -117,7 +117,7 @@ namespace WakeOnLan.Tool.ViewModel
             //Checks if file has been changed and then suggest to save otherwise close without any messages.
             try
             {
-                if (GlobalMethods.ReadFromJson(CurrentFile).Equals(JsonConvert.SerializeObject(Hosts))) return true;
+                if (GlobalMethods.ReadFromJson(CurrentFile).Equals(JsonConvert.SerializeObject(_allHosts))) return true;
             }
             catch
             {
@@ -135,7 +135,7 @@ namespace WakeOnLan.Tool.ViewModel
             switch (result1)
             {
                 case MessageBoxResult.Yes:
-                    GlobalMethods.SaveToJson(Hosts, CurrentFile);
+                    GlobalMethods.SaveToJson(_allHosts, CurrentFile);
                     return true;
                 case MessageBoxResult.No:
                     return true;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Management;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows;
 using WakeOnLan.Tool.Helpers;
 using WakeOnLan.Tool.Model;
@@ -12,7 +13,7 @@ namespace WakeOnLan.Tool.ViewModel
 {
     public partial class MainWindowViewModel: ObservableObject, Interfaces.IClosing
     {
-        private void ShutdownRestartHosts(bool isShutdown = false)
+        private async void ShutdownRestartHosts(bool isShutdown = false)
         {
             var title = isShutdown ? LanguageResource.LanguageStrings.Common_Shutdown : LanguageResource.LanguageStrings.Common_Restart;
 
@@ -41,7 +42,7 @@ namespace WakeOnLan.Tool.ViewModel
                     if(isShutdown)
                         setting = _deserializedSettings.Shutdown;
 
-                    _selectedItems.Cast<Host>().ToList().ForEach(
+                    await Task.WhenAll(_selectedItems.Cast<Host>().ToList().Select(
                             async x =>
                          {
                              if (!x.Status.Equals("Online"))
@@ -106,7 +107,7 @@ namespace WakeOnLan.Tool.ViewModel
                                  Console.WriteLine(e);
                              }
                          }
-                        );
+                        ));
 
                     if (_foundHosts == 0)
                     {
