@@ -174,6 +174,7 @@ namespace WakeOnLan.Tool.ViewModel
                     if (message.Result != MessageBoxResult.Yes)
                     {
                         Hosts.Clear();
+                        _allHosts.Clear();
                     }
                 }
 
