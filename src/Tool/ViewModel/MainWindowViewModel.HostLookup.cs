@@ -15,23 +15,20 @@ namespace WakeOnLan.Tool.ViewModel
 {
     public partial class MainWindowViewModel : ObservableObject, IClosing
     {
-        private sealed partial class ao
+        private sealed class HostLookup
         {
-            public string ip;
+            public Host host;
 
-            public SweepScope scope;
-        }
+            public DeepScanState state;
 
-        private sealed partial class ah
-        {
             internal void ResolveHostDetails()
             {
-                if (x.Hostname.Equals("") || x.MacAddress.Equals("") ||
-                    x.Domain.Equals(""))
+                if (host.Hostname.Equals("") || host.MacAddress.Equals("") ||
+                    host.Domain.Equals(""))
                 {
-                    oj.oh.ProgressbarValue =
-                        (oj.i + 1) * 99 / oj.oh._simpleSearchResult.Count;
-                    oj.i++;
+                    state.owner.ProgressbarValue =
+                        (state.i + 1) * 99 / state.owner._simpleSearchResult.Count;
+                    state.i++;
                     var mac = "";
                     var hostname = "";
                     var domain = "";
@@ -39,21 +36,21 @@ namespace WakeOnLan.Tool.ViewModel
 
                     var options = new ConnectionOptions { EnablePrivileges = true };
 
-                    if (!x.IpAddress.Equals(GetLocalHostData.GetLocalIp()))
+                    if (!host.IpAddress.Equals(GetLocalHostData.GetLocalIp()))
                     {
-                        if ((bool)oj.oh.DeserializedSettings.DeepScan.UseDifferentUser)
+                        if ((bool)state.owner.DeserializedSettings.DeepScan.UseDifferentUser)
                         {
-                            options.Username = oj.oh.DeserializedSettings.DeepScan.Username.ToString();
+                            options.Username = state.owner.DeserializedSettings.DeepScan.Username.ToString();
                             options.Password = StringCipher
-                                .Decrypt(oj.oh.DeserializedSettings.DeepScan.Password.ToString(),
-                                    oj.oh.DeserializedSettings.DeepScan.Username.ToString())
+                                .Decrypt(state.owner.DeserializedSettings.DeepScan.Password.ToString(),
+                                    state.owner.DeserializedSettings.DeepScan.Username.ToString())
                                 .ToString();
                         }
 
-                        options.Authority = @"ntlmdomain:" + oj.oh.DeserializedSettings.DeepScan.Domain;
+                        options.Authority = @"ntlmdomain:" + state.owner.DeserializedSettings.DeepScan.Domain;
                     }
 
-                    var scope = new ManagementScope(@"\\" + x.IpAddress + @"\root\CIMV2", options);
+                    var scope = new ManagementScope(@"\\" + host.IpAddress + @"\root\CIMV2", options);
                     var objectQuery = new System.Management.ObjectQuery("SELECT * FROM Win32_NetworkAdapterConfiguration");
 
                     try
@@ -66,7 +63,7 @@ namespace WakeOnLan.Tool.ViewModel
                             if ((bool)result["IPEnabled"])
                             {
                                 //check if the ip is associated with this network adapter
-                                if (x.IpAddress.Equals((result["IPAddress"] as string[])?[0]))
+                                if (host.IpAddress.Equals((result["IPAddress"] as string[])?[0]))
                                 {
                                     hostname = result["DNSHostName"].ToString();
 
@@ -128,7 +125,7 @@ namespace WakeOnLan.Tool.ViewModel
                     {
                         var searcher1 = new ManagementObjectSearcher(@"root\CIMV2",
                             "SELECT * from Win32_Printer WHERE PortName LIKE '%" +
-                            x.IpAddress.Replace(@"\", @"\\").Replace("'", @"\'") + "'");
+                            host.IpAddress.Replace(@"\", @"\\").Replace("'", @"\'") + "'");
 
                         foreach (ManagementObject result in searcher1.Get())
                         {
@@ -145,13 +142,13 @@ namespace WakeOnLan.Tool.ViewModel
                         lookup = this
                     };
 
-                    oj.oh._dispatcher.Invoke(new Action(update.Apply));
+                    state.owner._dispatcher.Invoke(new Action(update.Apply));
                 }
             }
 
-            internal bool IsSameHost(Host j)
+            internal bool IsSameHost(Host other)
             {
-                return j.Id == x.Id;
+                return other.Id == host.Id;
             }
         }
 
@@ -165,23 +162,23 @@ namespace WakeOnLan.Tool.ViewModel
 
             public string comment;
 
-            public ah lookup;
+            public HostLookup lookup;
 
             internal void Apply()
             {
-                var hosts = lookup.oj.oh.Hosts;
+                var hosts = lookup.state.owner.Hosts;
                 var index = hosts.IndexOf(hosts.FirstOrDefault(lookup.IsSameHost));
 
                 hosts[index] = new Host
                 {
-                    IpAddress = lookup.x.IpAddress,
-                    MacAddress = mac.Equals("") ? lookup.x.MacAddress : mac,
+                    IpAddress = lookup.host.IpAddress,
+                    MacAddress = mac.Equals("") ? lookup.host.MacAddress : mac,
                     Status = "Online",
-                    Domain = domain != null && domain.Equals("") ? lookup.x.Domain : domain,
-                    Hostname = hostname.Equals("") ? lookup.x.Hostname : hostname,
-                    Comment = (lookup.x.Comment.Equals("")
+                    Domain = domain != null && domain.Equals("") ? lookup.host.Domain : domain,
+                    Hostname = hostname.Equals("") ? lookup.host.Hostname : hostname,
+                    Comment = (lookup.host.Comment.Equals("")
                                   ? ""
-                                  : (lookup.x.Comment + " ; ")) +
+                                  : (lookup.host.Comment + " ; ")) +
                               comment.Replace("\r\n", "")
                 };
             }
@@ -225,16 +222,9 @@ namespace WakeOnLan.Tool.ViewModel
             }
         }
 
-        private sealed partial class ah
-        {
-            public Host x;
-
-            public DeepScanState oj;
-        }
-
         private sealed class DeepScanState
         {
-            public MainWindowViewModel oh;
+            public MainWindowViewModel owner;
 
             public int i;
         }

@@ -155,7 +155,7 @@ namespace WakeOnLan.Tool.ViewModel
 
             _cancellationTokenSource = new CancellationTokenSource();
             CancellationToken token = _cancellationTokenSource.Token;
-            DeepScanState deepScan = new DeepScanState { oh = this };
+            DeepScanState deepScan = new DeepScanState { owner = this };
 
             _simpleSearchResult.ToList().ForEach((entry) =>
             {
@@ -194,7 +194,7 @@ namespace WakeOnLan.Tool.ViewModel
                         return;
                     }
                     //realtime printing to window
-                    new ah { x = entry, oj = deepScan }.ResolveHostDetails();
+                    new HostLookup { host = entry, state = deepScan }.ResolveHostDetails();
                 }, token));
             });
 
