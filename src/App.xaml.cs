@@ -10,7 +10,7 @@ public partial class App : Application
 {
 	private void App_OnStartup(object sender, StartupEventArgs e)
 	{
-		WpfLanguageDefiner.Instance.SetCurrentConsoleLanguage();
+		WpfLanguageDefiner.Instance.SetCurrentLanguage();
 
 		if (!SettingsJsonValidation.CheckIfSettingsJsonIsCorrect())
 		{

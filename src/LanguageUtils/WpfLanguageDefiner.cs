@@ -18,7 +18,7 @@ namespace WakeOnLan.LanguageUtils
             get { return Lazy.Value; }
         }
 
-        public void SetCurrentConsoleLanguage()
+        public void SetCurrentLanguage()
         {
             string currentLanguage = ReadLanguage();
             Thread.CurrentThread.CurrentUICulture = new CultureInfo(currentLanguage);

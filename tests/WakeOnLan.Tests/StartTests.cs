@@ -13,7 +13,7 @@ public class StartTests
     {
         TestSettings.Write(s => s["General"]["Language"] = "fr");
 
-        WpfLanguageDefiner.Instance.SetCurrentConsoleLanguage();
+        WpfLanguageDefiner.Instance.SetCurrentLanguage();
 
         Assert.Equal("fr", CultureInfo.CurrentUICulture.Name);
     }
@@ -23,7 +23,7 @@ public class StartTests
     {
         TestSettings.Write(s => s["General"]["Language"] = "xx");
 
-        WpfLanguageDefiner.Instance.SetCurrentConsoleLanguage();
+        WpfLanguageDefiner.Instance.SetCurrentLanguage();
 
         Assert.Equal("de", CultureInfo.CurrentUICulture.Name);
         Assert.Equal("de", (string)TestSettings.Read()["General"]["Language"]);
@@ -36,7 +36,7 @@ public class StartTests
     {
         TestSettings.Write(s => s["General"]["Language"] = language);
 
-        WpfLanguageDefiner.Instance.SetCurrentConsoleLanguage();
+        WpfLanguageDefiner.Instance.SetCurrentLanguage();
 
         Assert.Equal(settingsTitle, LanguageStrings.SettingsView_Title);
     }

@@ -83,12 +83,12 @@ namespace WakeOnLan.Tool.ViewModel
 
         private void ExecuteReset()
         {
-            var temp = JsonConvert.DeserializeObject<Host>(SelectedHostCopy);
-            SelectedHost.IpAddress = temp.IpAddress;
-            SelectedHost.Hostname = temp.Hostname;
-            SelectedHost.MacAddress = temp.MacAddress;
-            SelectedHost.Domain = temp.Domain;
-            SelectedHost.Comment = temp.Comment;
+            var saved = JsonConvert.DeserializeObject<Host>(SelectedHostCopy);
+            SelectedHost.IpAddress = saved.IpAddress;
+            SelectedHost.Hostname = saved.Hostname;
+            SelectedHost.MacAddress = saved.MacAddress;
+            SelectedHost.Domain = saved.Domain;
+            SelectedHost.Comment = saved.Comment;
 
             RaisePropertyChanged("SelectedHost");
         }

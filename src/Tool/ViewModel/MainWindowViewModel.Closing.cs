@@ -88,8 +88,7 @@ namespace WakeOnLan.Tool.ViewModel
                     Owner = Application.Current.MainWindow
                 };
                 messageForm.ShowDialog();
-                var result = messageForm.Result;
-                switch (result)
+                switch (messageForm.Result)
                 {
                     case MessageBoxResult.Yes:
                         SaveFileDialog sfd = new SaveFileDialog
@@ -123,16 +122,15 @@ namespace WakeOnLan.Tool.ViewModel
             {
             }
 
-            MessageForm messageForm1 = new MessageForm
+            MessageForm message = new MessageForm
             {
                 DontAskPanel = { Visibility = Visibility.Collapsed },
                 Title = LanguageStrings.Common_Save,
                 ContentBlock = { Text = LanguageStrings.MessageWindow_Message_File_Save_Changes },
                 Owner = Application.Current.MainWindow
             };
-            messageForm1.ShowDialog();
-            var result1 = messageForm1.Result;
-            switch (result1)
+            message.ShowDialog();
+            switch (message.Result)
             {
                 case MessageBoxResult.Yes:
                     GlobalMethods.SaveToJson(_allHosts, CurrentFile);

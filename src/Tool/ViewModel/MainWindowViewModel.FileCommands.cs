@@ -108,11 +108,11 @@ namespace WakeOnLan.Tool.ViewModel
             {
                 if (!CurrentFile.Equals(""))
                 {
-                    var isSameFile = true;
+                    var hasChanges = true;
 
                     try
                     {
-                        isSameFile = !GlobalMethods
+                        hasChanges = !GlobalMethods
                             .ReadFromJson(CurrentFile)
                             .Equals(JsonConvert.SerializeObject(_allHosts));
                     }
@@ -122,7 +122,7 @@ namespace WakeOnLan.Tool.ViewModel
 
                     }
 
-                    if (isSameFile)
+                    if (hasChanges)
                     {
                         var message = new MessageForm
                         {
@@ -208,17 +208,17 @@ namespace WakeOnLan.Tool.ViewModel
             {
                 if (!CurrentFile.Equals(""))
                 {
-                    bool isSameFile = true;
+                    bool hasChanges = true;
                     try
                     {
-                        isSameFile = !GlobalMethods.ReadFromJson(_currentFile).Equals(JsonConvert.SerializeObject(_allHosts));
+                        hasChanges = !GlobalMethods.ReadFromJson(_currentFile).Equals(JsonConvert.SerializeObject(_allHosts));
                     }
                     catch
                     {
                         //Ignore Exceptions
                     }
 
-                    if (isSameFile)
+                    if (hasChanges)
                     {
                         var message = new MessageForm
                         {
@@ -365,7 +365,7 @@ namespace WakeOnLan.Tool.ViewModel
             tempItem.IpAddress = FillEmptySections(tempItem.IpAddress, false);
             tempItem.MacAddress = FillEmptySections(tempItem.MacAddress, true);
 
-            var exists = _hosts.FirstOrDefault(stringToCheck => stringToCheck.IpAddress.Equals(tempItem.IpAddress));
+            var exists = _hosts.FirstOrDefault(host => host.IpAddress.Equals(tempItem.IpAddress));
 
             if (exists != null)
             {

@@ -238,13 +238,13 @@ namespace WakeOnLan.Tool.ViewModel
         private void ExecuteExcludeFromSearch(MenuItem sender)
         {
             var arry = sender.Header.ToString().Split(' ', '-', '_');
-            var str = string.Join("", arry);
-            if (str.ToLower().Equals("pcname")) str = "Hostname";
+            var column = string.Join("", arry);
+            if (column.ToLower().Equals("pcname")) column = "Hostname";
 
             if (sender.IsChecked)
-                _searchExclusions.Remove(str.ToLower());
+                _searchExclusions.Remove(column.ToLower());
             else
-                _searchExclusions.Add(str.ToLower());
+                _searchExclusions.Add(column.ToLower());
 
             GlobalMethods.SaveToJson(DeserializedSettings, "Settings.json");
             Hosts = new ObservableCollection<Host>(

@@ -110,7 +110,7 @@ namespace WakeOnLan.Tool.ViewModel
             PingHostList();
         }
 
-        private Host CreateHostTimer(string ip)
+        private Host CreateHost(string ip)
         {
                     string hostname = ip;
                    
@@ -259,7 +259,7 @@ namespace WakeOnLan.Tool.ViewModel
 
                 if (answer.Status == IPStatus.Success)
                 {
-                    Host host = CreateHostTimer(ip);
+                    Host host = CreateHost(ip);
                     _dispatcher.Invoke(() =>
                     {
                         if (host != null && Hosts.FirstOrDefault(x =>

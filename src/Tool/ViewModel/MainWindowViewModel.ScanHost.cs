@@ -14,7 +14,7 @@ namespace WakeOnLan.Tool.ViewModel
 {
     public partial class MainWindowViewModel : MvvmFoundation.ObservableObject, IClosing
     {
-        #region WOL
+        #region Deep Scan
 
         private void ScanHostFromIpRange(string address, ICollection<string> ips, ref int i)
         {

@@ -63,9 +63,9 @@ namespace WakeOnLan.Tool.View.PageModel
             set
             {
                 if (value == "" || value == null) { value = "0"; }
-                if (!uint.TryParse(value, out uint z)) { return; }
+                if (!uint.TryParse(value, out uint seconds)) { return; }
 
-                if (z > 99999) { value = "99999"; }
+                if (seconds > 99999) { value = "99999"; }
                 value = Convert.ToInt32(value).ToString();
 
                 _timeout = value;
@@ -82,7 +82,7 @@ namespace WakeOnLan.Tool.View.PageModel
             set
             {
                 if (value == "" || value == null) { value = "0";  }
-                if (!uint.TryParse(value, out uint z)) { return; }
+                if (!uint.TryParse(value, out _)) { return; }
                 value = Convert.ToInt32(value).ToString();
 
                 _resolve = value;

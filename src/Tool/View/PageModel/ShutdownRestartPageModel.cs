@@ -60,13 +60,13 @@ namespace WakeOnLan.Tool.View.PageModel
                     value = "0";
                 }
 
-                uint timestamp;
-                if (!uint.TryParse(value, out timestamp))
+                uint timeout;
+                if (!uint.TryParse(value, out timeout))
                 {
                     return;
                 }
 
-                if (timestamp > 300000000)
+                if (timeout > 300000000)
                 {
                     value = "300000000";
                 }

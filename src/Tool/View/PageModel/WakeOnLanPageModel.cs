@@ -38,9 +38,9 @@ namespace WakeOnLan.Tool.View.PageModel
                 if (string.IsNullOrEmpty(value))
                     value = "0";
 
-                if (!uint.TryParse(value, out var temp))
+                if (!uint.TryParse(value, out var port))
                     return;
-                if (temp > 65535)
+                if (port > 65535)
                     value = "65535";
 
                 value = Convert.ToInt32(value).ToString();
