@@ -16,7 +16,7 @@ public partial class LoginForm : Window
 		InitializeComponent();
 		UserCred.IsChecked = (bool)_deserializedSettings.DeepScan.UseDifferentUser;
 		Username.Text = _deserializedSettings.DeepScan.Username.ToString();
-		Password.Text = StringCipher.Decrypt(_deserializedSettings.DeepScan.Password.ToString(), _deserializedSettings.DeepScan.Username.ToString()).ToString();
+		Password.Text = StringCipher.Decrypt(_deserializedSettings.DeepScan.Password.ToString(), _deserializedSettings.DeepScan.Username.ToString());
 		Domain.Text = _deserializedSettings.DeepScan.Domain.ToString();
 	}
 

@@ -15,22 +15,19 @@ public partial class MessageForm : Window
 
 	private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
 	{
-		string str = ((Button)sender).Tag as string;
-		MessageBoxResult messageBoxResult;
-		switch (str)
+		switch (((Button)sender).Tag as string)
 		{
 			case "yes":
-				messageBoxResult = MessageBoxResult.Yes;
+				Result = MessageBoxResult.Yes;
 				break;
 			case "no":
-				messageBoxResult = MessageBoxResult.No;
+				Result = MessageBoxResult.No;
 				break;
 			default:
-				messageBoxResult = MessageBoxResult.Cancel;
+				Result = MessageBoxResult.Cancel;
 				break;
 		}
 
-		Result = messageBoxResult;
 		Close();
 	}
 

@@ -27,10 +27,9 @@ namespace WakeOnLan.Tool.ViewModel
 
         private long GetComparableIp(string ip)
         {
-            var res = (long)int.Parse(ip.Split('.')[0]) * 256 * 256 * 256 +
+            return (long)int.Parse(ip.Split('.')[0]) * 256 * 256 * 256 +
                       int.Parse(ip.Split('.')[1]) * 256 * 256 +
                       int.Parse(ip.Split('.')[2]) * 256 + int.Parse(ip.Split('.')[3]);
-            return res;
         }
 
         /// <summary>

@@ -237,8 +237,7 @@ namespace WakeOnLan.Tool.ViewModel
 
         private void ExecuteExcludeFromSearch(MenuItem sender)
         {
-            var arry = sender.Header.ToString().Split(' ', '-', '_');
-            var column = string.Join("", arry);
+            var column = string.Join("", sender.Header.ToString().Split(' ', '-', '_'));
             if (column.ToLower().Equals("pcname")) column = "Hostname";
 
             if (sender.IsChecked)

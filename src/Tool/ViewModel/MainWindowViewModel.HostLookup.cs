@@ -6,6 +6,7 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Windows;
+using WakeOnLan.LanguageResource;
 using WakeOnLan.Tool.Helpers;
 using WakeOnLan.Tool.Interfaces;
 using WakeOnLan.Tool.MessageWindow;
@@ -43,8 +44,7 @@ namespace WakeOnLan.Tool.ViewModel
                             options.Username = state.owner.DeserializedSettings.DeepScan.Username.ToString();
                             options.Password = StringCipher
                                 .Decrypt(state.owner.DeserializedSettings.DeepScan.Password.ToString(),
-                                    state.owner.DeserializedSettings.DeepScan.Username.ToString())
-                                .ToString();
+                                    state.owner.DeserializedSettings.DeepScan.Username.ToString());
                         }
 
                         options.Authority = @"ntlmdomain:" + state.owner.DeserializedSettings.DeepScan.Domain;
@@ -96,23 +96,23 @@ namespace WakeOnLan.Tool.ViewModel
                     }
                     catch (ManagementException e)
                     {
-                        comment += WakeOnLan.LanguageResource.LanguageStrings.Error_Wmi_Execute_Wmi_Method +
+                        comment += LanguageStrings.Error_Wmi_Execute_Wmi_Method +
                                    e.Message;
                     }
                     catch (UnauthorizedAccessException e)
                     {
-                        comment += WakeOnLan.LanguageResource.LanguageStrings
+                        comment += LanguageStrings
                                        .Error_Wmi_Connection_Username_Password_Incorrect +
                                    e.Message;
                     }
                     catch (ArgumentException e)
                     {
-                        comment += WakeOnLan.LanguageResource.LanguageStrings.Error_Wmi_Connection_Username_Not_Set +
+                        comment += LanguageStrings.Error_Wmi_Connection_Username_Not_Set +
                                    e.Message;
                     }
                     catch (COMException e)
                     {
-                        comment += WakeOnLan.LanguageResource.LanguageStrings.Error_Wmi_Connection_Not_Established +
+                        comment += LanguageStrings.Error_Wmi_Connection_Not_Established +
                                    e.Message;
                     }
                     catch (Exception e)
@@ -208,13 +208,13 @@ namespace WakeOnLan.Tool.ViewModel
                     {
                         Visibility = Visibility.Collapsed
                     },
-                    Title = global::WakeOnLan.LanguageResource.LanguageStrings.MessageWindow_Title_Success,
+                    Title = LanguageStrings.MessageWindow_Title_Success,
                     ContentBlock =
                     {
                         Text = ((owner._foundHosts == 1)
-                            ? String.Format(global::WakeOnLan.LanguageResource.LanguageStrings.MessageWindow_Message_New_Host_Found, owner._foundHosts)
+                            ? String.Format(LanguageStrings.MessageWindow_Message_New_Host_Found, owner._foundHosts)
                             : String.Format(
-                                global::WakeOnLan.LanguageResource.LanguageStrings
+                                LanguageStrings
                                     .MessageWindow_Message_New_Hosts_Found, owner._foundHosts))
                     },
                     Owner = Application.Current.MainWindow

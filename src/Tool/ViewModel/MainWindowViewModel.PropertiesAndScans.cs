@@ -112,10 +112,7 @@ namespace WakeOnLan.Tool.ViewModel
 
         private Host CreateHost(string ip)
         {
-                    string hostname = ip;
-                   
-
-                    string hostnameAndDomain = GetHostDataByIp.GetReverseDns(hostname, (int)((dynamic)_deserializedSettings).General.ResolveHostnameTimeout);
+                    string hostnameAndDomain = GetHostDataByIp.GetReverseDns(ip, (int)_deserializedSettings.General.ResolveHostnameTimeout);
 
 
                     string mac = GetHostDataByIp.GetMacByIp(ip); 

@@ -16,9 +16,8 @@ namespace WakeOnLan.Tool.ViewModel
     {
         #region Deep Scan
 
-        private void ScanHostFromIpRange(string address, ICollection<string> ips, ref int i)
+        private void ScanHostFromIpRange(string ip, ICollection<string> ips, ref int i)
         {
-            String ip = address;
             Ping ping = new Ping();
             ProgressbarValue = (i + 1) * 99 / ips.Count;
             i++;

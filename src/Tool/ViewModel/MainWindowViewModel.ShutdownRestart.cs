@@ -56,12 +56,12 @@ namespace WakeOnLan.Tool.ViewModel
                              if ((bool)setting.UseDifferentUser && !x.IpAddress.Equals(GetLocalHostData.GetLocalIp()))
                              {
                                  connectionOptions.Username = setting.Username.ToString();
-                                 connectionOptions.Password = StringCipher.Decrypt(setting.Password.ToString(), setting.Username.ToString()).ToString();
+                                 connectionOptions.Password = StringCipher.Decrypt(setting.Password.ToString(), setting.Username.ToString());
                                  connectionOptions.Authority = "ntlmdomain:" + x.Domain;
                              }
 
-                             var ping = new System.Net.NetworkInformation.Ping();
-                             var result = await ping.SendPingAsync(x.IpAddress, 1);
+                             var ping = new Ping();
+                             await ping.SendPingAsync(x.IpAddress, 1);
 
                              ManagementScope scope = new ManagementScope($@"\\{x.IpAddress}\root\CIMV2", connectionOptions);
 

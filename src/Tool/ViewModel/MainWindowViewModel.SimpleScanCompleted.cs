@@ -27,7 +27,7 @@ namespace WakeOnLan.Tool.ViewModel
                 YesNoCancel = { Visibility = Visibility.Collapsed },
 
                 Title = e.Cancelled ? LanguageStrings.MessageWindow_Title_Cancelled : LanguageStrings.MessageWindow_Title_Success,
-                ContentBlock = { Text = e.Cancelled ? LanguageStrings.MessageWindow_Message_Action_Cancelled : (_foundHosts == 1 ? string.Format(LanguageStrings.MessageWindow_Message_New_Host_Found, _foundHosts) : ((string)string.Format(LanguageStrings.MessageWindow_Message_New_Hosts_Found, _foundHosts))) },
+                ContentBlock = { Text = e.Cancelled ? LanguageStrings.MessageWindow_Message_Action_Cancelled : (_foundHosts == 1 ? string.Format(LanguageStrings.MessageWindow_Message_New_Host_Found, _foundHosts) : string.Format(LanguageStrings.MessageWindow_Message_New_Hosts_Found, _foundHosts)) },
                 Owner = Application.Current.MainWindow
             };
             form.ShowDialog();

@@ -37,7 +37,7 @@ namespace WakeOnLan.Tool.View.PageModel
                 _timeout = settings.Timeout;
                 _reason = settings.Reason;
                 _username = settings.Username;
-                _password = StringCipher.Decrypt(settings.Password.ToString(), settings.Username.ToString()).ToString();
+                _password = StringCipher.Decrypt(settings.Password.ToString(), settings.Username.ToString());
                 _useDifferentUser = (bool)settings.UseDifferentUser;
 
                 _option = value;
