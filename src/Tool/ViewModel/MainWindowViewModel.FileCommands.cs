@@ -23,7 +23,7 @@ namespace WakeOnLan.Tool.ViewModel
 {
     public partial class MainWindowViewModel : ObservableObject, IClosing
     {
-        #region Execute CommandsIP Range Search
+        #region IP Range Search
 
         /// <summary>
         /// Clears Results and Executes Search for IP Range

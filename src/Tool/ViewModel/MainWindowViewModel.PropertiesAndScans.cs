@@ -15,7 +15,6 @@ using WakeOnLan.Tool.Helpers.Extensions;
 using WakeOnLan.Tool.Interfaces;
 using WakeOnLan.Tool.MessageWindow;
 using WakeOnLan.Tool.Model;
-using Message = WakeOnLan.Tool.MessageWindow.MessageForm;
 
 namespace WakeOnLan.Tool.ViewModel
 {
@@ -168,7 +167,7 @@ namespace WakeOnLan.Tool.ViewModel
 
                         _dispatcher.Invoke(() =>
                         {
-                            new Message
+                            new MessageForm
                             {
                                 DontAskPanel =
                                 {
@@ -210,7 +209,7 @@ namespace WakeOnLan.Tool.ViewModel
             ProgressbarValue = 100;
 
 
-            new Message
+            new MessageForm
             {
                 DontAskPanel =
                 {
@@ -297,7 +296,7 @@ namespace WakeOnLan.Tool.ViewModel
 
                     _dispatcher.Invoke(() =>
                     {
-                        new Message
+                        new MessageForm
                         {
                             DontAskPanel =
                             {
@@ -330,7 +329,7 @@ namespace WakeOnLan.Tool.ViewModel
 
                         _dispatcher.Invoke(() =>
                         {
-                            new Message
+                            new MessageForm
                             {
                                 DontAskPanel =
                                 {
@@ -374,7 +373,7 @@ namespace WakeOnLan.Tool.ViewModel
             
             _dispatcher.Invoke(() =>
             {
-                new Message
+                new MessageForm
                 {
                     DontAskPanel =
                     {

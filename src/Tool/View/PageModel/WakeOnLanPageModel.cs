@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Windows;
 using Microsoft.CSharp.RuntimeBinder;
 using MvvmFoundation;
@@ -40,8 +41,8 @@ namespace WakeOnLan.Tool.View.PageModel
 
                 if (!uint.TryParse(value, out var port))
                     return;
-                if (port > 65535)
-                    value = "65535";
+                if (port > IPEndPoint.MaxPort)
+                    value = IPEndPoint.MaxPort.ToString();
 
                 value = Convert.ToInt32(value).ToString();
 
